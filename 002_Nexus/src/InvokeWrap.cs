@@ -1,6 +1,6 @@
 using System;
+using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using Microsoft.VisualC;
 
 namespace Nexus {
     /// <summary>
@@ -175,6 +175,15 @@ namespace Nexus {
 
         public void SetVehiclesEnabled([MarshalAs(UnmanagedType.U1)] bool enabled) {
             Module1.fg = enabled;
+        }
+
+        public void SetAllowedKits(List<string> kits) {
+            Module1.fk = kits;
+        }
+
+        public void SetWeaponsEnabled([MarshalAs(UnmanagedType.U1)] bool disableAll, List<string> allowedWeapons) {
+            Module1.fd = disableAll;
+            Module1.fw = allowedWeapons;
         }
     }
 }

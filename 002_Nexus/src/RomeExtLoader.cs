@@ -21,7 +21,7 @@ namespace Nexus
         /// </summary>
         internal static void LoadScripts()
         {
-            LoadAssemblies(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\extensions", "*.dll");
+            LoadAssemblies(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "extensions"), "*.dll");
         }
 
         internal static void LoadAssemblies(string folder, string filter)
@@ -46,7 +46,7 @@ namespace Nexus
             // type scanning and construction can already need dependencies.
             m_Extensions = new List<RomeExt>();
             AppDomain.CurrentDomain.AssemblyResolve += ResolveAssembly;
-            LoadAssemblies(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + @"\extensions", "*.dll");
+            LoadAssemblies(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "extensions"), "*.dll");
         }
 
         public static Assembly ResolveAssembly(object sender, ResolveEventArgs args)
