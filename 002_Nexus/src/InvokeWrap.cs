@@ -151,6 +151,10 @@ namespace Nexus {
 
         public virtual void OnExtensionLoaded() {}
 
+        public virtual void OnSoldierDamage(RomeSoldier attacker, RomeSoldier target, DamageInfo damage_info, string weapon) {}
+
+        public virtual void OnChatMessage(RomeSoldier player, TextChatGroup group, string message) {}
+
         /// <summary>
         /// These setters write shared static state, so a call from any add-in changes the setting
         /// for all of them.

@@ -132,11 +132,8 @@ namespace Nexus
 
         public unsafe static ServerDamageInfo* TriggerSoldierDamage(ServerPlayer* attacker, ServerPlayer* target, ServerDamageInfo* damage_info, sbyte* weapon)
         {
-            RomeSoldier romeAttacker = new RomeSoldier();
-            romeAttacker.SetName("Soldier01");
-
-            RomeSoldier romeTarget = new RomeSoldier();
-            romeTarget.SetName("Soldier02");
+            RomeSoldier romeAttacker = ReadSoldier(attacker);
+            RomeSoldier romeTarget = ReadSoldier(target);
 
             var WeaponName = new string(weapon);
 
@@ -163,6 +160,7 @@ namespace Nexus
 
             foreach (var script in m_Extensions) {
                 try {
+                    script.OnSoldierDamage(romeAttacker, romeTarget, romeDamageInfo, WeaponName);
                 } catch (Exception) {
                 }
             }
@@ -173,18 +171,25 @@ namespace Nexus
 
         public unsafe static void TriggerChatMessage(ServerPlayer* player, dice.TextChatGroup group, sbyte* message)
         {
-            RomeSoldier romePlayer = new RomeSoldier();
-            // Each string field is read as a 4-byte pointer, so this layout holds only in a 32-bit
-            // process. The connection ID is one byte widened to short, so ClientNum ranges 0–255.
-            romePlayer.SetData(new string((sbyte*)*(int*)((nint)player + 3120)), *(byte*)((nint)player + 3116), new string((sbyte*)*(int*)((nint)player + 3100)), new string((sbyte*)*(int*)((nint)player + 3192)), new string((sbyte*)*(int*)((nint)player + 3220)), new string((sbyte*)*(int*)((nint)player + 3268)));
+            RomeSoldier romePlayer = ReadSoldier(player);
 
             var MessageText = new string(message);
 
             foreach (var script in m_Extensions) {
                 try {
+                    script.OnChatMessage(romePlayer, (TextChatGroup)group, MessageText);
                 } catch (Exception) {
                 }
             }
+        }
+
+        private unsafe static RomeSoldier ReadSoldier(ServerPlayer* player)
+        {
+            RomeSoldier romePlayer = new RomeSoldier();
+            // Each string field is read as a 4-byte pointer, so this layout holds only in a 32-bit
+            // process. The connection ID is one byte widened to short, so ClientNum ranges 0–255.
+            romePlayer.SetData(new string((sbyte*)*(int*)((nint)player + 3120)), *(byte*)((nint)player + 3116), new string((sbyte*)*(int*)((nint)player + 3100)), new string((sbyte*)*(int*)((nint)player + 3192)), new string((sbyte*)*(int*)((nint)player + 3220)), new string((sbyte*)*(int*)((nint)player + 3268)));
+            return romePlayer;
         }
     }
 }
