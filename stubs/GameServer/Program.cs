@@ -13,7 +13,7 @@ namespace GameServer
     {
         private static readonly string[] s_Groups = { "team", "squad", "all", "enemy" };
 
-        private static Dictionary<byte, nint> s_Players = new Dictionary<byte, nint>();
+        private static readonly Dictionary<byte, nint> s_Players = new Dictionary<byte, nint>();
 
         private static void Main()
         {
