@@ -33,7 +33,7 @@ namespace GameServer
         /// <summary>
         /// A zeroed block below 2 GiB.
         /// </summary>
-        public static byte* Allocate(int size)
+        private static byte* Allocate(int size)
         {
             nint block = mmap(s_Next, (nuint)size, PROT_READ_WRITE, MAP_PRIVATE_ANONYMOUS, -1, 0);
             if (block == -1 || block + size > int.MaxValue)
