@@ -99,14 +99,22 @@ namespace Nexus.Tests
         }
 
         [Fact]
-        public void FileThatIsNoAssemblyEndsTheScanQuietly()
+        public void FileThatIsNoAssemblyIsSkippedAndTheScanGoesOn()
         {
-            string junk = Path.Combine(Extensions, "junk.dll");
-            File.WriteAllText(junk, "not an assembly");
+            // Junk is written before and after the add-in, so that one is listed ahead of it.
+            string folder = Directory.CreateTempSubdirectory().FullName;
+            File.WriteAllText(Path.Combine(folder, "a.dll"), "not an assembly");
+            File.Copy(Path.Combine(Extensions, "ExampleExtension.dll"), Path.Combine(folder, "ExampleExtension.dll"));
+            File.WriteAllText(Path.Combine(folder, "z.dll"), "not an assembly");
             try {
                 RomeExtLoader.Initialize();
+                Module1.ev = false;
+
+                RomeExtLoader.LoadAssemblies(folder, "*.dll");
+
+                Assert.True(Module1.ev);
             } finally {
-                File.Delete(junk);
+                Directory.Delete(folder, true);
             }
         }
 

@@ -26,15 +26,18 @@ namespace Nexus
 
         internal static void LoadAssemblies(string folder, string filter)
         {
-            // One exception, such as a missing folder or a file that is not a managed assembly,
-            // ends the scan, and files after it are not tried.
+            // A missing folder ends the scan; a file that is not a managed assembly is skipped, and
+            // the files after it are still tried.
             try {
                 string[] filenames = Directory.GetFiles(folder, filter);
                 for (int i = 0; i < filenames.Length; i++) {
-                    // LoadFile does not resolve an add-in's dependencies from its own folder, so
-                    // ResolveAssembly handles that.
-                    Assembly assembly = Assembly.LoadFile((new FileInfo(filenames[i])).FullName);
-                    LoadAssembly(assembly);
+                    try {
+                        // LoadFile does not resolve an add-in's dependencies from its own folder, so
+                        // ResolveAssembly handles that.
+                        Assembly assembly = Assembly.LoadFile((new FileInfo(filenames[i])).FullName);
+                        LoadAssembly(assembly);
+                    } catch (Exception) {
+                    }
                 }
             } catch (Exception) {
             }
