@@ -63,9 +63,8 @@ namespace Nexus
                     return assembly;
             }
 
-            // This path is relative to the current directory, not to the folder of this assembly
-            // used when loading.
-            string[] filenames = Directory.GetFiles("extensions");
+            // The same extensions folder beside this assembly that the add-ins were loaded from.
+            string[] filenames = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "extensions"));
             for (int i = 0; i < filenames.Length; i++) {
                 var file = filenames[i];
                 try {
