@@ -63,8 +63,12 @@ namespace Nexus
                     return assembly;
             }
 
-            // The same extensions folder beside this assembly that the add-ins were loaded from.
-            string[] filenames = Directory.GetFiles(Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "extensions"));
+            // The same extensions folder beside this assembly that the add-ins were loaded from; with
+            // no such folder there is nothing more to resolve from.
+            string folder = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), "extensions");
+            if (!Directory.Exists(folder))
+                return null;
+            string[] filenames = Directory.GetFiles(folder);
             for (int i = 0; i < filenames.Length; i++) {
                 var file = filenames[i];
                 try {
