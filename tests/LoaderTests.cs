@@ -148,7 +148,6 @@ namespace Nexus.Tests
         [Fact]
         public void ResolveAssemblyAnswersWithTheLoaderALoadedAssemblyOrAnExtension()
         {
-            Directory.SetCurrentDirectory(AppContext.BaseDirectory);
             AssemblyName name = new AssemblyName("Dependency" + Guid.NewGuid().ToString("N"));
             PersistedAssemblyBuilder dependency = new PersistedAssemblyBuilder(name, typeof(object).Assembly);
             dependency.DefineDynamicModule(name.Name);
