@@ -85,17 +85,17 @@ namespace Nexus.Tests
         [Fact]
         public void InitializeAppliesTheExampleExtensionRules()
         {
-            Module1.fk = Module1.fw = null;
-            Module1.ev = false;
-            Module1.fd = Module1.fg = true;
+            ServerSettings.AllowedKits = ServerSettings.AllowedWeapons = null;
+            ServerSettings.InstantSpawnEnabled = false;
+            ServerSettings.AllWeaponsDisabled = ServerSettings.VehiclesEnabled = true;
 
             RomeExtLoader.Initialize();
 
-            Assert.True(Module1.ev);
-            Assert.Equal(new[] { "KIT_MEDIC" }, Module1.fk);
-            Assert.False(Module1.fd);
-            Assert.Equal(new[] { "DEFIB", "KNV-1" }, Module1.fw);
-            Assert.False(Module1.fg);
+            Assert.True(ServerSettings.InstantSpawnEnabled);
+            Assert.Equal(new[] { "KIT_MEDIC" }, ServerSettings.AllowedKits);
+            Assert.False(ServerSettings.AllWeaponsDisabled);
+            Assert.Equal(new[] { "DEFIB", "KNV-1" }, ServerSettings.AllowedWeapons);
+            Assert.False(ServerSettings.VehiclesEnabled);
         }
 
         [Fact]
@@ -108,11 +108,11 @@ namespace Nexus.Tests
             File.WriteAllText(Path.Combine(folder, "z.dll"), "not an assembly");
             try {
                 RomeExtLoader.Initialize();
-                Module1.ev = false;
+                ServerSettings.InstantSpawnEnabled = false;
 
                 RomeExtLoader.LoadAssemblies(folder, "*.dll");
 
-                Assert.True(Module1.ev);
+                Assert.True(ServerSettings.InstantSpawnEnabled);
             } finally {
                 Directory.Delete(folder, true);
             }
@@ -122,12 +122,12 @@ namespace Nexus.Tests
         public void LoadScriptsRegistersFreshAddInsBesideTheOldOnes()
         {
             Probe probe = Register();
-            Module1.ev = false;
+            ServerSettings.InstantSpawnEnabled = false;
 
             RomeExtLoader.LoadScripts();
             RomeExtLoader.TriggerLevelLoaded();
 
-            Assert.True(Module1.ev);
+            Assert.True(ServerSettings.InstantSpawnEnabled);
             Assert.True(probe.Loaded);
         }
 
@@ -135,14 +135,14 @@ namespace Nexus.Tests
         public void SettersOfAnyAddInChangeTheSharedSettings()
         {
             Probe probe = Register();
-            Module1.ex = Module1.fb = false;
+            ServerSettings.UnlimitedAmmoEnabled = ServerSettings.UnlimitedMagsEnabled = false;
 
             probe.SetUnlimitedAmmoEnabled(true);
             probe.SetUnlimitedMagsEnabled(true);
 
-            Assert.True(Module1.ex);
-            Assert.True(Module1.fb);
-            Assert.Equal(new[] { "KIT_MEDIC" }, Module1.fk);
+            Assert.True(ServerSettings.UnlimitedAmmoEnabled);
+            Assert.True(ServerSettings.UnlimitedMagsEnabled);
+            Assert.Equal(new[] { "KIT_MEDIC" }, ServerSettings.AllowedKits);
         }
 
         [Fact]

@@ -160,11 +160,11 @@ namespace Nexus {
         /// for all of them.
         /// </summary>
         public void SetUnlimitedAmmoEnabled([MarshalAs(UnmanagedType.U1)] bool enabled) {
-            Module1.ex = enabled;
+            ServerSettings.UnlimitedAmmoEnabled = enabled;
         }
 
         public void SetUnlimitedMagsEnabled([MarshalAs(UnmanagedType.U1)] bool enabled) {
-            Module1.fb = enabled;
+            ServerSettings.UnlimitedMagsEnabled = enabled;
         }
 
         public void SetInstantSpawnEnabled([MarshalAs(UnmanagedType.U1)] bool enabled) {
@@ -174,20 +174,20 @@ namespace Nexus {
             else
                 x = true;
 
-            Module1.ev = x;
+            ServerSettings.InstantSpawnEnabled = x;
         }
 
         public void SetVehiclesEnabled([MarshalAs(UnmanagedType.U1)] bool enabled) {
-            Module1.fg = enabled;
+            ServerSettings.VehiclesEnabled = enabled;
         }
 
         public void SetAllowedKits(List<string> kits) {
-            Module1.fk = kits;
+            ServerSettings.AllowedKits = kits;
         }
 
         public void SetWeaponsEnabled([MarshalAs(UnmanagedType.U1)] bool disableAll, List<string> allowedWeapons) {
-            Module1.fd = disableAll;
-            Module1.fw = allowedWeapons;
+            ServerSettings.AllWeaponsDisabled = disableAll;
+            ServerSettings.AllowedWeapons = allowedWeapons;
         }
     }
 }

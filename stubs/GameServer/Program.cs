@@ -67,13 +67,13 @@ namespace GameServer
 
         private static string Rules()
         {
-            return "unlimited ammo: " + Module1.ex + "\n"
-                + "unlimited mags: " + Module1.fb + "\n"
-                + "instant spawn: " + Module1.ev + "\n"
-                + "vehicles: " + Module1.fg + "\n"
-                + "allowed kits: " + List(Module1.fk) + "\n"
-                + "all weapons disabled: " + Module1.fd + "\n"
-                + "allowed weapons: " + List(Module1.fw);
+            return "unlimited ammo: " + ServerSettings.UnlimitedAmmoEnabled + "\n"
+                + "unlimited mags: " + ServerSettings.UnlimitedMagsEnabled + "\n"
+                + "instant spawn: " + ServerSettings.InstantSpawnEnabled + "\n"
+                + "vehicles: " + ServerSettings.VehiclesEnabled + "\n"
+                + "allowed kits: " + List(ServerSettings.AllowedKits) + "\n"
+                + "all weapons disabled: " + ServerSettings.AllWeaponsDisabled + "\n"
+                + "allowed weapons: " + List(ServerSettings.AllowedWeapons);
         }
 
         private static string List(List<string> items)
