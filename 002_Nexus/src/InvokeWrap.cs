@@ -168,13 +168,7 @@ namespace Nexus {
         }
 
         public void SetInstantSpawnEnabled([MarshalAs(UnmanagedType.U1)] bool enabled) {
-            bool x;
-            if (!enabled)
-                x = false;
-            else
-                x = true;
-
-            ServerSettings.InstantSpawnEnabled = x;
+            ServerSettings.InstantSpawnEnabled = enabled;
         }
 
         public void SetVehiclesEnabled([MarshalAs(UnmanagedType.U1)] bool enabled) {

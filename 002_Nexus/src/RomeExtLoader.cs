@@ -70,9 +70,8 @@ namespace Nexus
                 return null;
             string[] filenames = Directory.GetFiles(folder);
             for (int i = 0; i < filenames.Length; i++) {
-                var file = filenames[i];
                 try {
-                    var filepath = (new FileInfo(file)).FullName;
+                    var filepath = (new FileInfo(filenames[i])).FullName;
                     if (AssemblyName.GetAssemblyName(filepath).FullName == args.Name)
                         return Assembly.LoadFile(filepath);
                 } catch (Exception) {
